@@ -66,7 +66,7 @@ namespace RapidDict.Model
                             backword = "% ";
                             break;
                         case Variable.DicEnum.Waeijiro:
-                        case Variable.DicEnum.EJdict:
+                        case Variable.DicEnum.Ejdict:
                             if (detail)
                             {
                                 forword = "%";
@@ -84,7 +84,7 @@ namespace RapidDict.Model
                     }
                     connection.Open();
                     //completeに近い順に検索
-                    if (dictName != Variable.DicEnum.Waeijiro && dictName != Variable.DicEnum.EJdict)
+                    if (dictName != Variable.DicEnum.Waeijiro && dictName != Variable.DicEnum.Ejdict)
                     {
                         using (Microsoft.Data.Sqlite.SqliteCommand command = new Microsoft.Data.Sqlite.SqliteCommand("select word,mean from items where (word COLLATE NOCASE like @word);", connection))
                         {
@@ -199,7 +199,7 @@ namespace RapidDict.Model
                             }
                             break;
                         case DicEnum.Waeijiro:
-                        case DicEnum.EJdict:
+                        case DicEnum.Ejdict:
                             if (detail)
                             {
                                 forword = "%";
@@ -216,7 +216,7 @@ namespace RapidDict.Model
                             break;
                     }
                     connection.Open();
-                    if (dictName != DicEnum.Waeijiro && dictName != DicEnum.EJdict)
+                    if (dictName != DicEnum.Waeijiro && dictName != DicEnum.Ejdict)
                     {    //completeに近い順に検索
                         using (Microsoft.Data.Sqlite.SqliteCommand command = new Microsoft.Data.Sqlite.SqliteCommand("select word,mean from items where (word COLLATE NOCASE like @word);", connection))
                         {
@@ -415,7 +415,7 @@ namespace RapidDict.Model
         {
             switch (dicenum)
             {
-                case Variable.DicEnum.EJdict:
+                case Variable.DicEnum.Ejdict:
                     return Si.filenameEJdict;
                 case Variable.DicEnum.Eijiro:
                     return Si.filenameEijiro;

@@ -48,7 +48,7 @@ namespace RapidDict.Model
             {
                 MessageBox.Show("何かしらの原因で認証削除処理が失敗しました。", "失敗",MessageBoxButton.OK, MessageBoxImage.Error);
             }
-            return true;
+            return false;
         }
         internal async Task<bool> ActivateLicenseMain(string licenseStr)
         {
@@ -128,7 +128,7 @@ namespace RapidDict.Model
                 logger.Warn("network license check : license number can not inform to server by anything reasons.");
                 MessageBox.Show("サーバーからの応答内容を認識できません。", "エラー",MessageBoxButton.OK,MessageBoxImage.Warning);
             }
-            return true;
+            return Si.la;
         }
         internal async Task<string> ActivateLicense(string key, string domain) {
             string result;

@@ -158,7 +158,7 @@ namespace RapidDict.Model
             {
                 _ = MessageBox.Show("更新チェックに失敗しました。", "エラー", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
-            else if (require == Variable.Require.NotRequired)
+            else if (require == Variable.Require.NoNeed)
             {
                 _ = MessageBox.Show("お使いのRapidDictは最新です。", "情報", MessageBoxButton.OK, MessageBoxImage.Information);
             }

@@ -10,7 +10,7 @@ using Reactive.Bindings.Extensions;
 
 using NLog;
 
-using static RapidDict.Variable;
+using RapidDict.Variable;
 
 namespace RapidDict.ViewModel
 {
@@ -185,12 +185,12 @@ namespace RapidDict.ViewModel
                 DeactivateButtonIsEnable.Value = true;
                 ConnectionCheckButtonIsEnable.Value = true;
 
-                // The local check runs before any server call. An UNDEF result shows the
+                // The local check runs before any server call. A NAK result shows the
                 // invalidation message and returns, so the status label and the server check below
                 // are skipped.
                 Ans c = lmodel.LocalLicenseChecker();
                 //定義されていない場合
-                if (c == Ans.UNDEF)
+                if (c == Ans.NAK)
                 {
                     MessageBox.Show("不正操作が検出されたためライセンスは無効になりました。", "無 効", MessageBoxButton.OK, MessageBoxImage.Error);
 
@@ -211,7 +211,7 @@ namespace RapidDict.ViewModel
                 logger.Info("[LicenseVM Loaded] Si.la:" + Si.la.ToString());
 
                 // The server answer overrides the label just set from the local flag. ERR and NON
-                // both show unauthenticated, UNDEF shows invalid in red, ACK shows authenticated,
+                // both show unauthenticated, NAK shows invalid in red, ACK shows authenticated,
                 // and any other value leaves the earlier label as it is.
                 c = await lmodel.CheckLicenseMain();
                 if (c == Ans.ERR || c == Ans.NON)
@@ -220,7 +220,7 @@ namespace RapidDict.ViewModel
                     StatusForeground.Value = Brushes.Black;
                 }
                 //定義されていない場合
-                else if (c == Ans.UNDEF)
+                else if (c == Ans.NAK)
                 {
                     StatusLabel.Value = "無  効";
                     StatusForeground.Value = Brushes.Red;

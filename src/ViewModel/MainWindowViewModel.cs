@@ -232,7 +232,7 @@ namespace RapidDict.ViewModel
                     // empty, WhenAll completes at once and 0 == 0 lets the search go on.
                     if (resultTask != tasks.Count)
                     {
-                        Html.ShowInterrruptionHtml();
+                        BrowserAddress.Value = Tempf.MakeTempFile(Html.ShowInterrruptionHtml());
                         SetDictRadio();
                         HiddenRadioImageAll();
                         return null;
@@ -240,7 +240,7 @@ namespace RapidDict.ViewModel
                 }
                 catch (OperationCanceledException) // キャンセル発音
                 {
-                    Html.ShowInterrruptionHtml();
+                    BrowserAddress.Value = Tempf.MakeTempFile(Html.ShowInterrruptionHtml());
                     SetDictRadio();
                     HiddenRadioImageAll();
                     return null;
@@ -441,6 +441,7 @@ namespace RapidDict.ViewModel
             }
             // 辞書フォルダ無かったら作って、ファイルが0バイトだったらコピー
             model.CopyDictionaryDir();
+            model.CopyEjdict();
 
             // 色々初期化
             model.firstTimeRun();
@@ -609,6 +610,7 @@ namespace RapidDict.ViewModel
             // Ejdict使ってるときはコレ以外クリック禁止
             if (Si.useEJdict)
             {
+                DictRadioEjdict.Value = true;
                 DictRadioEijiro.Value = false;
                 DictRadioReijiro.Value = false;
                 DictRadioRyakugoro.Value = false;
@@ -679,6 +681,7 @@ namespace RapidDict.ViewModel
             // Ejdict使ってるときはコレ以外クリック禁止
             if (Si.useEJdict)
             {
+                DictRadioEjdict.Value = true;
                 DictRadioEijiro.Value = false;
                 DictRadioReijiro.Value = false;
                 DictRadioRyakugoro.Value = false;

@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
-using InterceptKeyboard;
 using NLog;
 using RapidDict.Model;
 using RapidDict.Property;
