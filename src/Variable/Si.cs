@@ -62,7 +62,11 @@ namespace RapidDict.Variable
         {
             try
             {
-                setting = File.Exists(SettingFile()) ? JsonSerializer.Deserialize<Setting>(File.ReadAllText(SettingFile())) ?? new Setting() : new Setting();
+                setting = new Setting();
+                if (File.Exists(SettingFile()))
+                {
+                    setting = JsonSerializer.Deserialize<Setting>(File.ReadAllText(SettingFile())) ?? new Setting();
+                }
             }
             catch (Exception e)
             {

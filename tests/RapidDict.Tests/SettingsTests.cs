@@ -8,7 +8,7 @@ namespace RapidDict.Tests
 {
     public class SettingsTests
     {
-        private static readonly string File_ = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "RapidDict", "settings.json");
+        private static readonly string SettingFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "RapidDict", "settings.json");
 
         [Fact]
         public void SavedSettingsComeBackOnLoadAndResetRestoresDefaults()
@@ -20,8 +20,8 @@ namespace RapidDict.Tests
             Si.doubleTapInterval = 450;
             Si.Save();
             // A hotkey chosen in the settings window: A (Key 44) with the operation key.
-            var json = File.ReadAllText(File_).Replace("\"operation_key\": 0", "\"operation_key\": 44");
-            File.WriteAllText(File_, json);
+            var json = File.ReadAllText(SettingFile).Replace("\"operation_key\": 0", "\"operation_key\": 44");
+            File.WriteAllText(SettingFile, json);
             Si.font_size = 6;
             Si.filenameEijiro = "kept while running";
 
@@ -31,12 +31,12 @@ namespace RapidDict.Tests
             Assert.False(Si.useEJdict);
             Assert.Equal(450, Si.doubleTapInterval);
             Si.Save();
-            Assert.Equal(44, JsonDocument.Parse(File.ReadAllText(File_)).RootElement.GetProperty("operation_key").GetInt32());
-            Assert.DoesNotContain("filename", File.ReadAllText(File_));
-            Assert.DoesNotContain("\"la\"", File.ReadAllText(File_));
+            Assert.Equal(44, JsonDocument.Parse(File.ReadAllText(SettingFile)).RootElement.GetProperty("operation_key").GetInt32());
+            Assert.DoesNotContain("filename", File.ReadAllText(SettingFile));
+            Assert.DoesNotContain("\"la\"", File.ReadAllText(SettingFile));
 
             Assert.True(Si.DeleteSettingFile());
-            Assert.False(File.Exists(File_));
+            Assert.False(File.Exists(SettingFile));
             Assert.Equal(14, Si.font_size);
             Assert.True(Si.useEJdict);
             Assert.True(Si.double_modifier_key_radio);
@@ -46,8 +46,8 @@ namespace RapidDict.Tests
         [Fact]
         public void UnreadableSettingsFileLoadsDefaults()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(File_));
-            File.WriteAllText(File_, "{ not json");
+            Directory.CreateDirectory(Path.GetDirectoryName(SettingFile));
+            File.WriteAllText(SettingFile, "{ not json");
             Si.font_size = 20;
 
             Si.Load();
