@@ -98,7 +98,7 @@ namespace RapidDict.Model
                                     // returned.
                                     if (reader.GetValue(0) != DBNull.Value)
                                     {
-                                        mean_result = (string)reader.GetValue(1);
+                                        mean_result = Convert.ToString(reader.GetValue(1));
                                         word_result = (string)reader.GetValue(0);
                                         if (resultColl.ContainsKey(word_result))
                                         { //返り値のdictionaryに単語が存在したら前方処理からの検索結果を上書き
@@ -128,7 +128,7 @@ namespace RapidDict.Model
                                     // The "<br>" suffix marks meanings that came from the pattern
                                     // pass. Because this pass runs second, its text replaces any
                                     // exact-pass text for the same word.
-                                    mean_result = (string)reader.GetValue(1) + "<br>";
+                                    mean_result = Convert.ToString(reader.GetValue(1)) + "<br>";
                                     word_result = (string)reader.GetValue(0);
                                     if (resultColl.ContainsKey(word_result))
                                     { //返り値のdictionaryに単語が存在したら前方処理からの検索結果を上書き
@@ -226,10 +226,8 @@ namespace RapidDict.Model
                                 int count = 0;
                                 while (reader.Read())
                                 {
-                                    // This pass has no NULL check, so a NULL word or mean makes
-                                    // the cast throw. The catch then turns the whole search into
-                                    // null.
-                                    mean_result = (string)reader.GetValue(1);
+                                    // A NULL mean gives an empty meaning.
+                                    mean_result = Convert.ToString(reader.GetValue(1));
                                     word_result = (string)reader.GetValue(0);
                                     resultColl.Add(new ResultList { dicEnum = dictName, wordResult = word_result, meanResult = mean_result });
                                     count++;
@@ -246,7 +244,7 @@ namespace RapidDict.Model
                             int count = 0;
                             while (reader.Read())
                             {
-                                mean_result = (string)reader.GetValue(1) + "<br>";
+                                mean_result = Convert.ToString(reader.GetValue(1)) + "<br>";
                                 word_result = (string)reader.GetValue(0);
                                 resultColl.Add(new ResultList { dicEnum = dictName, wordResult = word_result, meanResult = mean_result });
                                 count++;
@@ -589,7 +587,7 @@ namespace RapidDict.Model
             // Only *.rd2 files in the top folder count. They are enumerated lazily, and each
             // DictExist call walks them again.
             var files = Directory.EnumerateFiles(path, "*.rd2", SearchOption.TopDirectoryOnly);
-            if (files.Count() == 0 && files.Contains(".dat"))
+            if (files.Count() == 0 && Directory.EnumerateFiles(path, "*.dat", SearchOption.TopDirectoryOnly).Any())
             {
                 System.Windows.MessageBox.Show("ver2以降のRapidDictでは、ver168以前の英辞郎辞書データは読み込みできません。");
                 checkBoxStatus.modelEijiroRadio = false;

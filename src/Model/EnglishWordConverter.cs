@@ -54,8 +54,9 @@ namespace RapidDict.Model
                 {"(r|t|c)ies$","$1y"},
                 {"(movie)s$","$1"},
                 {"(hive)s$","$1"},
-                {"([^f])ves$","$1fe"},
+                {"(tive)s$","$1"},
                 {"([lr])ves$","$1f"},
+                {"([^f])ves$","$1fe"},
                 {"(analy|ba|diagno|parenthe|synop|the)ses$","$1sis"},
                 {"([ti])a$","$1um"},
                 {"(buffal|tomat)oes$","$1o"},
@@ -72,9 +73,9 @@ namespace RapidDict.Model
         public string ToStandardWord(string str)
         {
             char[] delimiterChars = { ' ', '　' };
-            string[] keyWords = str.Split(delimiterChars);
+            string[] keyWords = str.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
             string temp = string.Empty;
-            if (keyWords.Length > 1 || keyWords[0] == string.Empty)
+            if (keyWords.Length > 1 || keyWords.Length == 0)
             {
                 if (!keyWords.Contains(""))
                 {

@@ -35,7 +35,7 @@ namespace RapidDict.Model
                     if (val.Contains("◆file:"))
                     {
                         int index = val.IndexOf("◆file:") + 6;
-                        string fileName = val.Substring(index).Replace("<br>","");
+                        string fileName = val.Substring(index).Replace("<br>","", StringComparison.OrdinalIgnoreCase);
                         string hrefFile = Dic.SearchDecodedTextfile(fileName);
                         val = val.Replace("file:" + fileName, "<a href=\"" + hrefFile + "\">" + fileName + "</a>");
                     }

@@ -58,10 +58,9 @@ namespace RapidDict.Model
                         // look for that exact file.
                         sw.WriteLine("ln = ws.SpecialFolders(\'Startup\') + \'\\\\\' + \'" + exeName + ".lnk\';");
                         sw.WriteLine("sc = ws.CreateShortcut(ln);");
-                        // The shortcut target joins the script host's current directory, which
-                        // cscript inherits from this process, with the exe's file name only. The
-                        // full path is not written into the script.
-                        sw.WriteLine("sc.TargetPath = ws.CurrentDirectory + \'\\\\" + fileName + "\';");
+                        // The shortcut target is the exe's full path, with backslashes and quotes
+                        // escaped for the JScript string, whatever the current directory is.
+                        sw.WriteLine("sc.TargetPath = \'" + path.Replace("\\", "\\\\").Replace("\'", "\\\'") + "\';");
                         sw.WriteLine("sc.Save();");
                     }
                     if (File.Exists(jsFile))
@@ -70,9 +69,10 @@ namespace RapidDict.Model
                         var ps = new ProcessStartInfo();
                         ps.FileName = "cscript";
                         // Selects the JScript engine explicitly for the script file.
-                        ps.Arguments = "//e:jscript " + jsFile;
+                        ps.ArgumentList.Add("//e:jscript");
+                        ps.ArgumentList.Add(jsFile);
                         ps.WindowStyle = ProcessWindowStyle.Hidden;
-                        var prcs = Process.Start(ps);
+                        using var prcs = Process.Start(ps);
                         // Waits at most 10 seconds, then deletes the script either way. Success is
                         // judged only by whether the .lnk exists afterwards, not by the script's
                         // exit.

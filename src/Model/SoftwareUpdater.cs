@@ -199,8 +199,14 @@ namespace RapidDict.Model
                         Systems.DoEvents();
 
                     };
-                    await httpClient2.StartDownload(); ;
-                    infoWindow.Close();
+                    try
+                    {
+                        await httpClient2.StartDownload(); ;
+                    }
+                    finally
+                    {
+                        infoWindow.Close();
+                    }
                 }
 
                 try

@@ -131,9 +131,9 @@ namespace RapidDict.ViewModel
                 word = string.Empty
             };
             // comboStack is bound to the combo box but can change while search tasks are running.
-            // Enabling collection synchronization with a lock object lets WPF take changes made
-            // off the UI thread.
-            BindingOperations.EnableCollectionSynchronization(dictResult.comboStack, new object());
+            // Enabling collection synchronization with the lock that UpdateDR takes lets WPF take
+            // changes made off the UI thread.
+            BindingOperations.EnableCollectionSynchronization(dictResult.comboStack, dictModel.locker);
             BrowserAddress.Value = Tempf.MakeTempFile(Html.ShowInitialHtml()) ?? null;
             // Eijiro is the default selection, so ReturnRadioDictEnum gives a dictionary before
             // the user picks one.
@@ -161,10 +161,11 @@ namespace RapidDict.ViewModel
                 // this search share the same one.
                 dictModel.locker = null;
                 dictModel.locker = new object();
+                BindingOperations.EnableCollectionSynchronization(dictResult.comboStack, dictModel.locker);
                 // Each search gets its own token source. OnGotFocus cancels through this field, so
                 // it reaches only the most recent search.
-                tokenSource = new();
-                this.token = tokenSource.Token;
+                var source = tokenSource = new();
+                this.token = source.Token;
                 ReturnRadioDictEnum();
 
                 List<DictionarySetting> settings = SettingModel.GetDictionarySettings();
@@ -185,16 +186,16 @@ namespace RapidDict.ViewModel
                 {
                     string tempPath = Html.ShowAllDictionaryNotExist();
                     dictResult.word = null;
-                    dictResult.htmlPath = tempPath;
-                    BrowserAddress.Value = Tempf.MakeTempFile(tempPath);
+                    dictResult.htmlPath = Tempf.MakeTempFile(tempPath);
+                    BrowserAddress.Value = dictResult.htmlPath;
                     return dictResult;
                 }
                 if (Si.useEJdict && string.IsNullOrEmpty(Si.filenameEJdict))
                 {
                     var tempPath = Html.ShowDictionaryNotExistHtml(DicEnum.Ejdict);
                     dictResult.word = null;
-                    dictResult.htmlPath = tempPath;
-                    BrowserAddress.Value = Tempf.MakeTempFile(tempPath);
+                    dictResult.htmlPath = Tempf.MakeTempFile(tempPath);
+                    BrowserAddress.Value = dictResult.htmlPath;
                     return dictResult;
                 }
 
@@ -232,6 +233,7 @@ namespace RapidDict.ViewModel
                     // empty, WhenAll completes at once and 0 == 0 lets the search go on.
                     if (resultTask != tasks.Count)
                     {
+                        source.Cancel();
                         BrowserAddress.Value = Tempf.MakeTempFile(Html.ShowInterrruptionHtml());
                         SetDictRadio();
                         HiddenRadioImageAll();
@@ -247,8 +249,9 @@ namespace RapidDict.ViewModel
                 }
                 finally
                 {
-                    // The token source is disposed whether the tasks finished, timed out or threw.
-                    tokenSource.Dispose();
+                    // This search's token source is disposed whether the tasks finished, timed out
+                    // or threw.
+                    source.Dispose();
                 }
                 // Runs only when every dictionary task finished in time.
                 SetAvailableDictRadio(word);
@@ -817,18 +820,17 @@ namespace RapidDict.ViewModel
         {
             var selected = GetDicRadioSelected();
             var settings = SettingModel.GetDictionarySettings();
-            // Nothing to choose from before the first recorded search.
-            if (!(dictResult.history?.Count > 0))
+            // Nothing to choose from before this word is recorded.
+            if (dictResult.history == null || !dictResult.history.ContainsKey(word))
             {
-                logger.Debug("dictResult.history is null or no count");
+                logger.Debug("dictResult.history is null or has no entry for the word");
                 return;
             }
             // If no radio is selected, or the selected dictionary found nothing, the first enabled
             // dictionary with hits is selected, in settings order. The break stops after the first
-            // one checked, even one with no radio of its own. The indexers expect history to hold
-            // this word and an entry for every enabled dictionary. A missing key throws
-            // KeyNotFoundException.
-            if (!selected.HasValue || dictResult.history[word][selected.Value].Contains("_nohits"))
+            // one checked, even one with no radio of its own. A dictionary with no entry for this
+            // word counts as one that found nothing.
+            if (!selected.HasValue || !dictResult.history[word].ContainsKey(selected.Value) || dictResult.history[word][selected.Value].Contains("_nohits"))
             {
                 foreach (var s in settings)
                 {
@@ -838,7 +840,7 @@ namespace RapidDict.ViewModel
                         continue;
                     }
                     // 見つからなかった辞書は除外
-                    if (dictResult.history[word][s.dicEnum].Contains("_nohits"))
+                    if (!dictResult.history[word].ContainsKey(s.dicEnum) || dictResult.history[word][s.dicEnum].Contains("_nohits"))
                     {
                         continue;
                     }

@@ -22,6 +22,8 @@ namespace RapidDict.Tests
 
             var decoded = Path.GetTempPath() + "rapiddict_note1.txt";
             Assert.Contains("<a href=\"" + decoded + "\">note1.txt</a>", html);
+            var beforeSeparator = new ManageHtml().MakeResultTags("word", new Dictionary<string, string> { { "word", "◆file:note1.txt■<br>" } });
+            Assert.Contains("<a href=\"" + decoded + "\">note1.txt</a>", beforeSeparator);
             Assert.Equal("用例の本文 example text", File.ReadAllText(decoded));
             Assert.NotEqual(File.ReadAllBytes(original), File.ReadAllBytes(dictDir + Params.TEXTDIR + "note1.txt"));
         }

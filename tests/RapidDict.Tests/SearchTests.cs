@@ -59,6 +59,18 @@ namespace RapidDict.Tests
         }
 
         [Fact]
+        public void NullMeaningKeepsTheOtherResults()
+        {
+            Si.filenameEijiro = TestEnv.MakeDictionary("EIJI-null.rd2", ("apple", "りんご"), ("apple  【名】", null));
+            var dict = new DictionaryModels();
+
+            var result = dict.Search("apple", DicEnum.Eijiro, true);
+            Assert.Equal("<br>", result["apple  【名】"]);
+            Assert.Equal("りんご<br>", result["apple"]);
+            Assert.Equal(3, dict.SearchDictionary("apple", DicEnum.Eijiro, true).Count);
+        }
+
+        [Fact]
         public void FileWithoutItemsTableGivesNoHitPage()
         {
             Directory.CreateDirectory(new DictionaryModels().GetDictPathInAppdata());

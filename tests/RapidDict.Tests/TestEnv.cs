@@ -43,7 +43,7 @@ namespace RapidDict.Tests
                     var insert = connection.CreateCommand();
                     insert.CommandText = "insert into items(word, mean) values (@w, @m);";
                     insert.Parameters.AddWithValue("@w", word);
-                    insert.Parameters.AddWithValue("@m", mean);
+                    insert.Parameters.AddWithValue("@m", (object)mean ?? DBNull.Value);
                     insert.ExecuteNonQuery();
                 }
             }
