@@ -72,11 +72,13 @@ namespace RapidDict.Model
                         ps.ArgumentList.Add("//e:jscript");
                         ps.ArgumentList.Add(jsFile);
                         ps.WindowStyle = ProcessWindowStyle.Hidden;
-                        using var prcs = Process.Start(ps);
-                        // Waits at most 10 seconds, then deletes the script either way. Success is
-                        // judged only by whether the .lnk exists afterwards, not by the script's
-                        // exit.
-                        prcs.WaitForExit(10000);
+                        using (var prcs = Process.Start(ps))
+                        {
+                            // Waits at most 10 seconds, then deletes the script either way. Success
+                            // is judged only by whether the .lnk exists afterwards, not by the
+                            // script's exit.
+                            prcs.WaitForExit(10000);
+                        }
                         File.Delete(jsFile);
                     }
                     if (File.Exists(shortcutFile))
