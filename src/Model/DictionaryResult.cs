@@ -1,4 +1,5 @@
 using NLog;
+using Reactive.Bindings;
 using RapidDict.Variable;
 using System;
 using System.Collections.Generic;
@@ -711,6 +712,14 @@ namespace RapidDict.Model
             }
             return string.Empty;
         }
+    }
+    public class DictionaryResult
+    {
+        public Dictionary<string,Dictionary<Variable.DicEnum, string>> history = null;
+        public ReactiveCollection<string> comboStack = null;
+
+        public string word;
+        public string htmlPath;
     }
     /// <summary>
     /// dictName,meanを保持するclass
