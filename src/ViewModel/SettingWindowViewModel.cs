@@ -664,32 +664,32 @@ namespace RapidDict.ViewModel
             if (this.modiferIsFocused == true)
             {
                 // Converts the hook's virtual-key code to a WPF Key for comparison.
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.RWin)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.RWin)
                 {
                     ModiferKey.Value = "Rwin";
                     ModifierTag.Value = Key.RWin;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.LWin)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.LWin)
                 {
                     ModiferKey.Value = "Lwin";
                     ModifierTag.Value = Key.LWin;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.LeftCtrl)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.LeftCtrl)
                 {
                     ModiferKey.Value = "Lctrl";
                     ModifierTag.Value = Key.LeftCtrl;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.RightCtrl)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.RightCtrl)
                 {
                     ModiferKey.Value = "Rctrl";
                     ModifierTag.Value = Key.RightCtrl;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.LeftShift)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.LeftShift)
                 {
                     ModiferKey.Value = "Lshift";
                     ModifierTag.Value = Key.LeftShift;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.RightShift)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.RightShift)
                 {
                     ModiferKey.Value = "Rshift";
                     ModifierTag.Value = Key.RightShift;
@@ -697,84 +697,84 @@ namespace RapidDict.ViewModel
 
                 // A function key works as a hotkey on its own, so choosing one clears the
                 // operation key to Key.None.
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.F1)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.F1)
                 {
                     ModiferKey.Value = "F1";
                     ModifierTag.Value = Key.F1;
                     OpeKey.Value = "";
                     OpeTag.Value = Key.None;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.F2)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.F2)
                 {
                     ModiferKey.Value = "F2";
                     ModifierTag.Value = Key.F2;
                     OpeKey.Value = "";
                     OpeTag.Value = Key.None;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.F3)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.F3)
                 {
                     ModiferKey.Value = "F3";
                     ModifierTag.Value = Key.F3;
                     OpeKey.Value = "";
                     OpeTag.Value = Key.None;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.F4)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.F4)
                 {
                     ModiferKey.Value = "F4";
                     ModifierTag.Value = Key.F4;
                     OpeKey.Value = "";
                     OpeTag.Value = Key.None;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.F5)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.F5)
                 {
                     ModiferKey.Value = "F5";
                     ModifierTag.Value = Key.F5;
                     OpeKey.Value = "";
                     OpeTag.Value = Key.None;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.F6)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.F6)
                 {
                     ModiferKey.Value = "F6";
                     ModifierTag.Value = Key.F6;
                     OpeKey.Value = "";
                     OpeTag.Value = Key.None;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.F7)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.F7)
                 {
                     ModiferKey.Value = "F7";
                     ModifierTag.Value = Key.F7;
                     OpeKey.Value = "";
                     OpeTag.Value = Key.None;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.F8)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.F8)
                 {
                     ModiferKey.Value = "F8";
                     ModifierTag.Value = Key.F8;
                     OpeKey.Value = "";
                     OpeTag.Value = Key.None;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.F9)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.F9)
                 {
                     ModiferKey.Value = "F9";
                     ModifierTag.Value = Key.F9;
                     OpeKey.Value = "";
                     OpeTag.Value = Key.None;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.F10)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.F10)
                 {
                     ModiferKey.Value = "F10";
                     ModifierTag.Value = Key.F10;
                     OpeKey.Value = "";
                     OpeTag.Value = Key.None;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.F11)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.F11)
                 {
                     ModiferKey.Value = "F11";
                     ModifierTag.Value = Key.F11;
                     OpeKey.Value = "";
                     OpeTag.Value = Key.None;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.F12)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.F12)
                 {
                     ModiferKey.Value = "F12";
                     ModifierTag.Value = Key.F12;
@@ -787,239 +787,239 @@ namespace RapidDict.ViewModel
             // The operation key accepts only letters, top-row digits and numpad digits.
             if (this.opeIsFocused == true)
             {
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.A)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.A)
                 {
                     OpeKey.Value = "A";
                     OpeTag.Value = Key.A;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.B)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.B)
                 {
                     OpeKey.Value = "B";
                     OpeTag.Value = Key.B;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.C)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.C)
                 {
                     OpeKey.Value = "C";
                     OpeTag.Value = Key.C;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.D)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.D)
                 {
                     OpeKey.Value = "D";
                     OpeTag.Value = Key.D;
                 }
 
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.E)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.E)
                 {
                     OpeKey.Value = "E";
                     OpeTag.Value = Key.E;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.F)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.F)
                 {
                     OpeKey.Value = "F";
                     OpeTag.Value = Key.F;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.G)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.G)
                 {
                     OpeKey.Value = "G";
                     OpeTag.Value = Key.G;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.H)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.H)
                 {
                     OpeKey.Value = "H";
                     OpeTag.Value = Key.H;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.I)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.I)
                 {
                     OpeKey.Value = "I";
                     OpeTag.Value = Key.I;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.J)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.J)
                 {
                     OpeKey.Value = "J";
                     OpeTag.Value = Key.J;
                 }
 
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.K)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.K)
                 {
                     OpeKey.Value = "K";
                     OpeTag.Value = Key.K;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.L)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.L)
                 {
                     OpeKey.Value = "L";
                     OpeTag.Value = Key.L;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.M)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.M)
                 {
                     OpeKey.Value = "M";
                     OpeTag.Value = Key.M;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.N)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.N)
                 {
                     OpeKey.Value = "N";
                     OpeTag.Value = Key.N;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.O)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.O)
                 {
                     OpeKey.Value = "O";
                     OpeTag.Value = Key.O;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.P)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.P)
                 {
                     OpeKey.Value = "P";
                     OpeTag.Value = Key.P;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.Q)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.Q)
                 {
                     OpeKey.Value = "Q";
                     OpeTag.Value = Key.Q;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.R)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.R)
                 {
                     OpeKey.Value = "R";
                     OpeTag.Value = Key.R;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.S)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.S)
                 {
                     OpeKey.Value = "S";
                     OpeTag.Value = Key.S;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.T)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.T)
                 {
                     OpeKey.Value = "T";
                     OpeTag.Value = Key.T;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.U)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.U)
                 {
                     OpeKey.Value = "U";
                     OpeTag.Value = Key.U;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.V)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.V)
                 {
                     OpeKey.Value = "V";
                     OpeTag.Value = Key.V;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.W)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.W)
                 {
                     OpeKey.Value = "W";
                     OpeTag.Value = Key.W;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.X)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.X)
                 {
                     OpeKey.Value = "X";
                     OpeTag.Value = Key.X;
                 }
 
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.Y)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.Y)
                 {
                     OpeKey.Value = "Y";
                     OpeTag.Value = Key.Y;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.Z)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.Z)
                 {
                     OpeKey.Value = "Z";
                     OpeTag.Value = Key.Z;
                 }
                 // 数字
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.D0)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.D0)
                 {
                     OpeKey.Value = "0";
                     OpeTag.Value = Key.D0;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.D1)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.D1)
                 {
                     OpeKey.Value = "1";
                     OpeTag.Value = Key.D1;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.D2)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.D2)
                 {
                     OpeKey.Value = "2";
                     OpeTag.Value = Key.D2;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.D3)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.D3)
                 {
                     OpeKey.Value = "3";
                     OpeTag.Value = Key.D3;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.D4)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.D4)
                 {
                     OpeKey.Value = "4";
                     OpeTag.Value = Key.D4;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.D5)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.D5)
                 {
                     OpeKey.Value = "5";
                     OpeTag.Value = Key.D5;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.D6)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.D6)
                 {
                     OpeKey.Value = "6";
                     OpeTag.Value = Key.D6;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.D7)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.D7)
                 {
                     OpeKey.Value = "7";
                     OpeTag.Value = Key.D7;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.D8)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.D8)
                 {
                     OpeKey.Value = "8";
                     OpeTag.Value = Key.D8;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.D9)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.D9)
                 {
                     OpeKey.Value = "9";
                     OpeTag.Value = Key.D9;
                 }
 
                 //テンキー
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.NumPad0)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.NumPad0)
                 {
                     OpeKey.Value = "num0";
                     OpeTag.Value = Key.NumPad0;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.NumPad1)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.NumPad1)
                 {
                     OpeKey.Value = "num1";
                     OpeTag.Value = Key.NumPad1;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.NumPad2)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.NumPad2)
                 {
                     OpeKey.Value = "num2";
                     OpeTag.Value = Key.NumPad2;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.NumPad3)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.NumPad3)
                 {
                     OpeKey.Value = "num3";
                     OpeTag.Value = Key.NumPad3;
                 }
 
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.NumPad4)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.NumPad4)
                 {
                     OpeKey.Value = "num4";
                     OpeTag.Value = Key.NumPad4;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.NumPad5)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.NumPad5)
                 {
                     OpeKey.Value = "num5";
                     OpeTag.Value = Key.NumPad5;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.NumPad6)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.NumPad6)
                 {
                     OpeKey.Value = "num6";
                     OpeTag.Value = Key.NumPad6;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.NumPad7)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.NumPad7)
                 {
                     OpeKey.Value = "num7";
                     OpeTag.Value = Key.NumPad7;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.NumPad8)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.NumPad8)
                 {
                     OpeKey.Value = "num8";
                     OpeTag.Value = Key.NumPad8;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.NumPad9)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.NumPad9)
                 {
                     OpeKey.Value = "num9";
                     OpeTag.Value = Key.NumPad9;
@@ -1031,32 +1031,32 @@ namespace RapidDict.ViewModel
             // here.
             if (this.doubleModiferIsFocused == true)
             {
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.RWin)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.RWin)
                 {
                     ModiferKeyDouble.Value = "Rwin";
                     ModiferTagDouble.Value = Key.RWin;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.LWin)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.LWin)
                 {
                     ModiferKeyDouble.Value = "Lwin";
                     ModiferTagDouble.Value = Key.LWin;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.LeftCtrl)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.LeftCtrl)
                 {
                     ModiferKeyDouble.Value = "Lctrl";
                     ModiferTagDouble.Value = Key.LeftCtrl;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.RightCtrl)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.RightCtrl)
                 {
                     ModiferKeyDouble.Value = "Rctrl";
                     ModiferTagDouble.Value = Key.RightCtrl;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.LeftShift)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.LeftShift)
                 {
                     ModiferKeyDouble.Value = "Lshift";
                     ModiferTagDouble.Value = Key.LeftShift;
                 }
-                if (KeyInterop.KeyFromVirtualKey((int)e.KeyCode) == Key.RightShift)
+                if (KeyInterop.KeyFromVirtualKey(e.KeyCode) == Key.RightShift)
                 {
                     ModiferKeyDouble.Value = "Rshift";
                     ModiferTagDouble.Value = Key.RightShift;
