@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace RapidDict.Model
@@ -74,13 +73,9 @@ namespace RapidDict.Model
         {
             char[] delimiterChars = { ' ', '　' };
             string[] keyWords = str.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
-            string temp = string.Empty;
             if (keyWords.Length > 1 || keyWords.Length == 0)
             {
-                if (!keyWords.Contains(""))
-                {
-                    return str;
-                }
+                return str;
             }
             string retval = keyWords[0];
             string result = string.Empty;
@@ -110,7 +105,6 @@ namespace RapidDict.Model
 
             foreach (KeyValuePair<string, string> pair in singularPattern)
             {
-                result = string.Empty;
                 result = System.Text.RegularExpressions.Regex.Replace(retval, pair.Key, pair.Value);
                 if(result != string.Empty && result != retval)
                 {

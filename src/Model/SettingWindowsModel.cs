@@ -38,7 +38,6 @@ namespace RapidDict.Model
             // would then throw. A title of "X" gives "<Startup>\X.lnk".
             var si = (AssemblyTitleAttribute)Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
             var exeName = si.Title;
-            var fileName = System.IO.Path.GetFileName(path);
             var jsFile = tempDirPath + "addStartup.js";
             var shortcutFile = System.Environment.GetFolderPath(Environment.SpecialFolder.Startup) + "\\" + exeName + ".lnk";
 

@@ -60,12 +60,10 @@ namespace RapidDict.Model
                     return Require.Error;
                 }
                 FileVersionInfo appVersion = FileVersionInfo.GetVersionInfo(typeof(App).Assembly.Location);
-                string curVer = appVersion.FileVersion;
                 int major = appVersion.FileMajorPart;
                 int minor = appVersion.FileMinorPart;
                 int build = appVersion.FileBuildPart;
                 int revision = appVersion.FilePrivatePart;
-                string verToString = appVersion.FileVersion.ToString();
                 if (Params.DLUPDATE == null || Params.DLURL == null)
                 {
                     logger.Error("VersionChecker() dlapp == null || dlurl == null.");
@@ -155,7 +153,6 @@ namespace RapidDict.Model
             const string DLMARKER = "[LATEST FILE]";
             try
             {
-                string tmppath = Path.GetTempPath();
                 string fileName1 = Path.Combine(tmppath, Params.DLUPDATE);
                 using (HttpClientDownloadWithProgress httpClient = new HttpClientDownloadWithProgress(dlurl, fileName1))
                 {
@@ -201,7 +198,7 @@ namespace RapidDict.Model
                     };
                     try
                     {
-                        await httpClient2.StartDownload(); ;
+                        await httpClient2.StartDownload();
                     }
                     finally
                     {

@@ -134,7 +134,7 @@ namespace RapidDict.ViewModel
             // Enabling collection synchronization with the lock that UpdateDR takes lets WPF take
             // changes made off the UI thread.
             BindingOperations.EnableCollectionSynchronization(dictResult.comboStack, dictModel.locker);
-            BrowserAddress.Value = Tempf.MakeTempFile(Html.ShowInitialHtml()) ?? null;
+            BrowserAddress.Value = Tempf.MakeTempFile(Html.ShowInitialHtml());
             // Eijiro is the default selection, so ReturnRadioDictEnum gives a dictionary before
             // the user picks one.
             DictRadioEijiro.Value = true;
@@ -159,7 +159,6 @@ namespace RapidDict.ViewModel
                 DisableRadioAll(); // ラジオボタンそのものを無効にする。
                 // A new lock object is set for each search before any task starts, so all tasks of
                 // this search share the same one.
-                dictModel.locker = null;
                 dictModel.locker = new object();
                 BindingOperations.EnableCollectionSynchronization(dictResult.comboStack, dictModel.locker);
                 // Each search gets its own token source. OnGotFocus cancels through this field, so
