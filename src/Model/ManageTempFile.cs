@@ -16,7 +16,7 @@ namespace RapidDict.Model
             try
             {
                 // webView2動作のためディレクトリをコピー
-                String roamingDir = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "RapidDict", RapidDict.Variable.Params.DICTDIR) + "RapidTEXT\\GRA";
+                String roamingDir = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "RapidDict", RapidDict.Variable.Params.DICTDIR) + RapidDict.Variable.Params.TEXTDIR + "GRA";
                 String tempGra = Path.Combine(Path.GetTempPath(), "GRA");
                 RapidDict.Variable.Systems.CopyDictionary(roamingDir, tempGra);
                 // Tempフォルダにファイル名をランダムに決めて作成 
