@@ -36,8 +36,8 @@ namespace RapidDict.Model
             var path = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
             // GetCustomAttribute returns null when the assembly has no title, and the next line
             // would then throw. A title of "X" gives "<Startup>\X.lnk".
-            var si = (AssemblyTitleAttribute)Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
-            var exeName = si.Title;
+            var titleAttribute = (AssemblyTitleAttribute)Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
+            var exeName = titleAttribute.Title;
             var jsFile = tempDirPath + "addStartup.js";
             var shortcutFile = System.Environment.GetFolderPath(Environment.SpecialFolder.Startup) + "\\" + exeName + ".lnk";
 
@@ -128,8 +128,8 @@ namespace RapidDict.Model
         /// </summary>
         public bool CheckStartupRegisted()
         {
-            var si = (AssemblyTitleAttribute)Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
-            var exeName = si.Title;
+            var titleAttribute = (AssemblyTitleAttribute)Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
+            var exeName = titleAttribute.Title;
             var shortcutFile = System.Environment.GetFolderPath(Environment.SpecialFolder.Startup) + "\\" + exeName + ".lnk";
             if (File.Exists(shortcutFile))
             {

@@ -153,8 +153,8 @@ namespace RapidDict.Model
             const string DLMARKER = "[LATEST FILE]";
             try
             {
-                string fileName1 = Path.Combine(tmppath, Params.DLUPDATE);
-                using (HttpClientDownloadWithProgress httpClient = new HttpClientDownloadWithProgress(dlurl, fileName1))
+                string updatefile = Path.Combine(tmppath, Params.DLUPDATE);
+                using (HttpClientDownloadWithProgress httpClient = new HttpClientDownloadWithProgress(dlurl, updatefile))
                 {
                     logger.Info("StartDownload(). DLUPDATE");
                     httpClient.ProgressChanged += (totalFileSize, totalBytesDownloaded, progressPercentage) =>
@@ -166,7 +166,7 @@ namespace RapidDict.Model
                 // ファイルをチェックしてタイトルを取得する。
                 string line = "";
                 string title = "";
-                using (StreamReader sr = new StreamReader(fileName1))
+                using (StreamReader sr = new StreamReader(updatefile))
                 {
                     while ((line = sr.ReadLine()) != null)
                     {
@@ -185,10 +185,10 @@ namespace RapidDict.Model
                 infoWindow.Title = Path.GetFileName(setupFile) + "をダウンロードしています";
                 infoWindow.Show();
 
-                using (HttpClientDownloadWithProgress httpClient2 = new HttpClientDownloadWithProgress(title, setupFile))
+                using (HttpClientDownloadWithProgress setupClient = new HttpClientDownloadWithProgress(title, setupFile))
                 {
                     logger.Info("StartDownload() start download.");
-                    httpClient2.ProgressChanged += (totalFileSize, totalBytesDownloaded, progressPercentage) =>
+                    setupClient.ProgressChanged += (totalFileSize, totalBytesDownloaded, progressPercentage) =>
                     {
                         infoWindow.m_Progressbar.Maximum = (int)(totalFileSize / 1000000);
                         infoWindow.m_Progressbar.Value = (int)(totalBytesDownloaded / 1000000);
@@ -198,7 +198,7 @@ namespace RapidDict.Model
                     };
                     try
                     {
-                        await httpClient2.StartDownload();
+                        await setupClient.StartDownload();
                     }
                     finally
                     {
