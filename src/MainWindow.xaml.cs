@@ -11,6 +11,7 @@ using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using RapidDict.ViewModel;
 using RapidDict.Model;
+using RapidDict.Variable;
 
 namespace RapidDict
 {
@@ -41,8 +42,8 @@ namespace RapidDict
             interceptKeyboard.Hook();
             this.KeyUp += new KeyEventHandler(OnPreviewKeyUp);
             this.KeyDown += new KeyEventHandler(OnPreviewKeyDown);
-            this.Width = global::RapidDict.Variable.Si.window_width;
-            this.Height = global::RapidDict.Variable.Si.window_height;
+            this.Width = Si.window_width;
+            this.Height = Si.window_height;
             this.ShowInTaskbar = false;
         }
 
@@ -109,12 +110,12 @@ namespace RapidDict
             {
                 // The interval is re-read on every key-up so a change made in the settings window
                 // takes effect without a restart; it is in milliseconds.
-                ctrlSpan = new TimeSpan(0, 0, 0, 0, global::RapidDict.Variable.Si.doubleTapInterval);
+                ctrlSpan = new TimeSpan(0, 0, 0, 0, Si.doubleTapInterval);
                 // Opens the window on key-up when the key-down handler has set both flags for a
                 // single-modifier combination, or when a double tap was detected; the finally
                 // block clears all three flags whatever the outcome.
-                if (((KeyInterop.KeyFromVirtualKey(e.KeyCode) == global::RapidDict.Variable.Si.operation_key ||
-                    KeyInterop.KeyFromVirtualKey(e.KeyCode) == global::RapidDict.Variable.Si.modifier_key) &&
+                if (((KeyInterop.KeyFromVirtualKey(e.KeyCode) == Si.operation_key ||
+                    KeyInterop.KeyFromVirtualKey(e.KeyCode) == Si.modifier_key) &&
                         (model._windowsKey && model._formVisible)) || isAcitvateDoubleClick)
                 {
 
@@ -171,20 +172,20 @@ namespace RapidDict
         {
             try
             {
-                if (global::RapidDict.Variable.Si.single_modifier_key_radio &&
-                    KeyInterop.KeyFromVirtualKey(e.KeyCode) == global::RapidDict.Variable.Si.modifier_key)
+                if (Si.single_modifier_key_radio &&
+                    KeyInterop.KeyFromVirtualKey(e.KeyCode) == Si.modifier_key)
                 {
                     model._windowsKey = true;
                 }
 
-                if (global::RapidDict.Variable.Si.single_modifier_key_radio)
+                if (Si.single_modifier_key_radio)
                 {
                     // && binds tighter than ||, so this is true either for the operation key while
                     // the modifier is held, or for the modifier key itself when its virtual-key
                     // code is within 112..135.
                     if (model._windowsKey &&
-                    KeyInterop.KeyFromVirtualKey(e.KeyCode) == global::RapidDict.Variable.Si.operation_key ||
-                            KeyInterop.KeyFromVirtualKey(e.KeyCode) == global::RapidDict.Variable.Si.modifier_key &&
+                    KeyInterop.KeyFromVirtualKey(e.KeyCode) == Si.operation_key ||
+                            KeyInterop.KeyFromVirtualKey(e.KeyCode) == Si.modifier_key &&
                             112 <= e.KeyCode && e.KeyCode <= 135)
                     {
                         model._formVisible = true;
@@ -192,8 +193,8 @@ namespace RapidDict
                 }
 
                 //ダブルタップした際にアプリ起動
-                if (global::RapidDict.Variable.Si.double_modifier_key_radio &&
-                    KeyInterop.KeyFromVirtualKey(e.KeyCode) == global::RapidDict.Variable.Si.double_modifier_key)
+                if (Si.double_modifier_key_radio &&
+                    KeyInterop.KeyFromVirtualKey(e.KeyCode) == Si.double_modifier_key)
                 {
                     // A second press counts as a double tap only if it comes more than 80 ms and
                     // less than the configured interval after the first; e.g. with 300 ms, a press
@@ -201,7 +202,7 @@ namespace RapidDict
                     // now.
                     if (DateTime.Now - time < ctrlSpan && new TimeSpan(0, 0, 0, 0, 80) < DateTime.Now - time)
                     {
-                        logger.Info("Double tapped key:" + global::RapidDict.Variable.Si.double_modifier_key.ToString());
+                        logger.Info("Double tapped key:" + Si.double_modifier_key.ToString());
                         isAcitvateDoubleClick = true;
                     }
                     else
@@ -243,8 +244,8 @@ namespace RapidDict
         private void MainWindow1_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // The current size is written back on every resize so the next show restores it.
-            global::RapidDict.Variable.Si.window_height = this.Height;
-            global::RapidDict.Variable.Si.window_width = this.Width;
+            Si.window_height = this.Height;
+            Si.window_width = this.Width;
         }
 
         private void SetWindowState(bool showFlag)
@@ -257,8 +258,8 @@ namespace RapidDict
                     this.WindowState = WindowState.Normal;
                     this.Activate();
                     this.OutlinedComboBox.Focus();
-                    this.Width = global::RapidDict.Variable.Si.window_width;
-                    this.Height = global::RapidDict.Variable.Si.window_height;
+                    this.Width = Si.window_width;
+                    this.Height = Si.window_height;
                     this.ShowInTaskbar = true;
                     // The browser page is reloaded on each show, after the size is applied from
                     // settings.
