@@ -71,7 +71,6 @@ namespace RapidDict.Variable
             catch (Exception e)
             {
                 logger.Error("[Si.Load] " + e.Message);
-                setting = new Setting();
             }
         }
 
